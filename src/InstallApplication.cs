@@ -1,0 +1,9 @@
+namespace Installer
+{
+  /// <summary>
+  /// Holds no members.
+  /// </summary>
+  class InstallApplication
+  {
+  }
+}
