@@ -84,8 +84,9 @@ namespace Installer
       }
       catch (Exception ex)
       {
-        // Any failure stops the remaining commands and is only logged.
-        logger.Info (ex);
+        // Any failure stops the remaining commands, is logged and makes the exit code non-zero.
+        logger.Error (ex);
+        Environment.ExitCode = 1;
       }
     }
 
@@ -94,16 +95,17 @@ namespace Installer
       var subkey = @"Software\Policies\Microsoft\Windows\Appx";
 
       {
-        var cookieRoot  = Registry.LocalMachine.OpenSubKey (subkey);
+        var cookieRoot  = Registry.LocalMachine.OpenSubKey (subkey, true);
 
-        // Values are set only when the key is created; an existing key is left untouched.
+        // The key is created when it is missing; the values are set either way.
         if (cookieRoot == null)
         {
           cookieRoot = Registry.LocalMachine.CreateSubKey (subkey);
-
-          cookieRoot.SetValue ("AllowAllTrustedApps", 1);
-          cookieRoot.SetValue ("AllowDeploymentInSpecialProfiles", 1);
         }
+
+        cookieRoot.SetValue ("AllowAllTrustedApps", 1);
+        cookieRoot.SetValue ("AllowDeploymentInSpecialProfiles", 1);
+        cookieRoot.Close ();
       }
     }
 

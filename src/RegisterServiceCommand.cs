@@ -18,8 +18,9 @@ namespace Installer
 
     public void Execute ()
     {
-      // The service binary is Gateway.exe under binPath, so binPath must end with a backslash.
-      Shell.Execute ("sc", "create", this.serviceName, String.Format ("binPath=\"{0}Gateway.exe\"", this.binPath), "start=auto");
+      // The service binary is Gateway.exe under binPath, so binPath must end with a backslash; sc
+      // takes each option's value after a space, as in "binPath= <path>".
+      Shell.Execute ("sc", "create", this.serviceName, String.Format ("binPath= \"{0}Gateway.exe\"", this.binPath), "start= auto");
       Shell.Execute ("sc", "start", this.serviceName);
     }
   }

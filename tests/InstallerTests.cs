@@ -127,7 +127,7 @@ namespace Installer.Tests
     }
 
     [Fact]
-    public void RegisterReplacesTheCertificateAndTurnsSideLoadingOnOnce ()
+    public void RegisterReplacesTheCertificateAndTurnsSideLoadingOn ()
     {
       Directory.CreateDirectory (this.state + "certs/root");
       File.WriteAllText (this.state + "certs/root/telerik.com", "older");
@@ -135,18 +135,23 @@ namespace Installer.Tests
       this.Run ("/register");
 
       Assert.Equal (File.ReadAllBytes (this.directory + "Cert/telerik.cer"), File.ReadAllBytes (this.state + "certs/root/telerik.com"));
-      var values = XDocument.Load (this.registryKey + "values.xml").Root.Elements ("value").ToDictionary (v => (string) v.Attribute ("name"), v => v.Value);
-      Assert.Equal ("1", values["AllowAllTrustedApps"]);
-      Assert.Equal ("1", values["AllowDeploymentInSpecialProfiles"]);
+      this.AssertSideLoadingOn ();
 
       // Now the store has no such certificate, so -delstore fails and the new one is still added; the key
-      // exists with no values, and is left as it is.
+      // exists with no values, and gets them.
       File.Delete (this.state + "certs/root/telerik.com");
       File.Delete (this.registryKey + "values.xml");
       this.Run ("/register");
 
       Assert.True (File.Exists (this.state + "certs/root/telerik.com"));
-      Assert.False (File.Exists (this.registryKey + "values.xml"));
+      this.AssertSideLoadingOn ();
+    }
+
+    private void AssertSideLoadingOn ()
+    {
+      var values = XDocument.Load (this.registryKey + "values.xml").Root.Elements ("value").ToDictionary (v => (string) v.Attribute ("name"), v => v.Value);
+      Assert.Equal ("1", values["AllowAllTrustedApps"]);
+      Assert.Equal ("1", values["AllowDeploymentInSpecialProfiles"]);
     }
 
     [Fact]
