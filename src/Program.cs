@@ -78,7 +78,7 @@ namespace Installer
         }
 
         if (install)
-          MetroApplication.Register (new AddPakcageCommand (appDir, appName));
+          MetroApplication.Register (new AddPackageCommand (appDir, appName));
 
         MetroApplication.Deploy ();
       }

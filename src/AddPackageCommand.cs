@@ -4,13 +4,13 @@ using Installer.Common;
 
 namespace Installer
 {
-  public class AddPakcageCommand : ICommand
+  public class AddPackageCommand : ICommand
   {
     private readonly string appDirectory;
 
     private readonly string appName;
 
-    public AddPakcageCommand (string appDirectory, string appName)
+    public AddPackageCommand (string appDirectory, string appName)
     {
       this.appDirectory = appDirectory;
       this.appName      = appName;
