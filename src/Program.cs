@@ -95,17 +95,17 @@ namespace Installer
       var subkey = @"Software\Policies\Microsoft\Windows\Appx";
 
       {
-        var cookieRoot  = Registry.LocalMachine.OpenSubKey (subkey, true);
+        var policyKey   = Registry.LocalMachine.OpenSubKey (subkey, true);
 
         // The key is created when it is missing; the values are set either way.
-        if (cookieRoot == null)
+        if (policyKey == null)
         {
-          cookieRoot = Registry.LocalMachine.CreateSubKey (subkey);
+          policyKey = Registry.LocalMachine.CreateSubKey (subkey);
         }
 
-        cookieRoot.SetValue ("AllowAllTrustedApps", 1);
-        cookieRoot.SetValue ("AllowDeploymentInSpecialProfiles", 1);
-        cookieRoot.Close ();
+        policyKey.SetValue ("AllowAllTrustedApps", 1);
+        policyKey.SetValue ("AllowDeploymentInSpecialProfiles", 1);
+        policyKey.Close ();
       }
     }
 
