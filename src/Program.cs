@@ -94,19 +94,17 @@ namespace Installer
     {
       var subkey = @"Software\Policies\Microsoft\Windows\Appx";
 
+      var policyKey   = Registry.LocalMachine.OpenSubKey (subkey, true);
+
+      // The key is created when it is missing; the values are set either way.
+      if (policyKey == null)
       {
-        var policyKey   = Registry.LocalMachine.OpenSubKey (subkey, true);
-
-        // The key is created when it is missing; the values are set either way.
-        if (policyKey == null)
-        {
-          policyKey = Registry.LocalMachine.CreateSubKey (subkey);
-        }
-
-        policyKey.SetValue ("AllowAllTrustedApps", 1);
-        policyKey.SetValue ("AllowDeploymentInSpecialProfiles", 1);
-        policyKey.Close ();
+        policyKey = Registry.LocalMachine.CreateSubKey (subkey);
       }
+
+      policyKey.SetValue ("AllowAllTrustedApps", 1);
+      policyKey.SetValue ("AllowDeploymentInSpecialProfiles", 1);
+      policyKey.Close ();
     }
 
     private static void UpdateIdentityInManifest (ApplicationManifest applicationManifest)
