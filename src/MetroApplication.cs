@@ -11,21 +11,21 @@ namespace Installer
   /// </summary>
   public class MetroApplication
   {
-    private static IList<ICommand> processes;
+    private static IList<ICommand> commands;
 
     static MetroApplication()
     {
-      processes = new List<ICommand>();
+      commands = new List<ICommand>();
     }
 
-    public static void Register(ICommand process)
+    public static void Register(ICommand command)
     {
-      processes.Add(process);
+      commands.Add(command);
     }
 
     public static void Deploy()
     {
-      foreach (ICommand command in processes)
+      foreach (ICommand command in commands)
       {
         command.Execute();
       }
