@@ -31,8 +31,8 @@ namespace Installer
       {
         // /register only counts when it is the sole argument; /make may be followed by "install",
         // as in "/make install".
-        bool register  = args.Length == 1 ? args[0] == "/register" : false;
-        bool make      = args.Length > 0 ? args[0] == "/make" : false;
+        bool register  = args.Length == 1 && args[0] == "/register";
+        bool make      = args.Length > 0 && args[0] == "/make";
         bool install   = false;
 
         if (make && args.Length == 2)
