@@ -117,7 +117,7 @@ namespace Installer
       // The publisher must match the subject of the signing certificate or signing fails.
       element.Attributes["Publisher"].Value = identity;
 
-      element = applicationManifest.GetElement (string.Format("//ns:Package/ns:Properties/ns:{0}", "PublisherDisplayName"));
+      element = applicationManifest.GetElement ("//ns:Package/ns:Properties/ns:PublisherDisplayName");
       element.InnerXml = name;
 
       applicationManifest.Save ();
