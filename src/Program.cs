@@ -15,7 +15,7 @@ namespace Installer
 
     static Program()
     {
-      logger = LogManager.GetLogger(typeof(Shell));
+      logger = LogManager.GetLogger(typeof(Program));
 
       log4net.Config.XmlConfigurator.Configure ();
     }
